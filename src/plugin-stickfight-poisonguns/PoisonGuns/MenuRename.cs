@@ -126,7 +126,7 @@ namespace PoisonGuns
             [HarmonyPostfix]
             private static void Postfix(GunButtonUI __instance)
             {
-                if (!Plugin.RenameSnakeToPoison.Value || !Plugin.ReplaceSnakeGuns.Value) return;
+                if (Plugin.WithFramework || !Plugin.RenameSnakeToPoison.Value || !Plugin.ReplaceSnakeGuns.Value) return;
                 var label = __instance.GetComponentInChildren<TextMeshProUGUI>();
                 if (label != null) label.text = Rename(label.text);
             }
