@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BepInEx.Bootstrap;
 using TMPro;
 using UnityEngine;
@@ -47,7 +49,7 @@ public class FrameworkTests
         Engine.Step(0.02f);
         Assert.Contains("SNAKE GUN", menu.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
         menu.GetRandomWeaponIndex();
-        Assert.Equal(10, menu.GetType().GetField("m_WeaponRaritiesArray", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .GetValue(menu) is System.Collections.Generic.List<byte> bag ? bag.Count(b => b == 5) : -1);
+        var bag = (List<byte>)typeof(WeaponSelectionHandler).GetField("m_WeaponRaritiesArray", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
+        Assert.Equal(10, bag.Count(b => b == 5)); // the launcher's own weight
     }
 }
