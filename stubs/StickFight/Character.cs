@@ -15,7 +15,7 @@ public class Fighting : MonoBehaviour
     private void Start() { }
 }
 
-public enum DamageType { Other, Punch, Poison }
+public enum DamageType { Other, Poison }
 
 public class CharacterInformation : MonoBehaviour
 {

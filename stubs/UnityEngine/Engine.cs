@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         public static float deltaTime { get; internal set; }
         public static float fixedDeltaTime { get; internal set; }
-        public static float time { get; internal set; }
     }
 
     public static class Engine
@@ -25,7 +24,6 @@ namespace UnityEngine
             for (int frame = 0; frame < frames; frame++)
             {
                 Time.deltaTime = Time.fixedDeltaTime = deltaTime;
-                Time.time += deltaTime;
                 var behaviours = Object.FindObjectsOfType<MonoBehaviour>();
                 foreach (var behaviour in behaviours)
                     if (Runs(behaviour) && !behaviour.m_Started)
