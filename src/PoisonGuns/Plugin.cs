@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace PoisonGuns
 {
-    [BepInPlugin(Guid, "PoisonGuns", "1.1.2")]
+    [BepInPlugin(Guid, Name, Version)]
     // Runs on its own; with Weapon Framework loaded, the framework owns the weapon list.
     [BepInDependency(FrameworkGuid, BepInDependency.DependencyFlags.SoftDependency)]
     public class Plugin : BaseUnityPlugin
@@ -169,7 +169,7 @@ namespace PoisonGuns
 
             WithFramework = BepInEx.Bootstrap.Chainloader.PluginInfos.ContainsKey(FrameworkGuid);
             if (WithFramework) FrameworkBridge.Start();
-            Log.LogInfo("PoisonGuns 1.1.2 loaded" + (WithFramework ? " (with Weapon Framework)." : "."));
+            Log.LogInfo(Name + " " + Version + " loaded" + (WithFramework ? " (with Weapon Framework)." : "."));
         }
 
         private void GrenadePoisonDefaults()

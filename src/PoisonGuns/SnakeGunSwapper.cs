@@ -398,7 +398,7 @@ namespace PoisonGuns
             }
             ProjectileCollision hit = obj.GetComponent<ProjectileCollision>();
             hit.damage = s_BaseDamage * Mathf.Max(0f, impact);
-            hit.SpecialEffect = "PoisonGunsHit";
+            hit.SpecialEffect = PoisonBullet.HitMessage;
             hit.secondsToDestroyAfterCollision = Mathf.Min(hit.secondsToDestroyAfterCollision, 3f);
 
             var carried = obj.AddComponent<PoisonBullet>();
