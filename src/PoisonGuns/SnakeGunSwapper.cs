@@ -456,15 +456,14 @@ namespace PoisonGuns
             SnakeSpawner spawner = original.GetComponentInChildren<SnakeSpawner>(true);
             if (spawner != null)
             {
-                var spawns = HarmonyLib.AccessTools.Field(typeof(SnakeSpawner), "Spawns")
+                var spawns = AccessTools.Field(typeof(SnakeSpawner), "Spawns")
                     .GetValue(spawner) as List<SnakeSpawner.Spawn>;
                 if (spawns != null)
                 {
                     foreach (SnakeSpawner.Spawn s in spawns)
                     {
-                        SnakeSpawner.Spawn temp = s;
-                        angles.Add(temp.Rot);
-                        heights.Add(temp.Pos.y);
+                        angles.Add(s.Rot);
+                        heights.Add(s.Pos.y);
                     }
                 }
             }
