@@ -137,7 +137,7 @@ namespace PoisonGuns
             SeekerRange = Config.Bind("PoisonSeeker", "HomingRange", 40f,
                 "Only players closer than this are chased.");
 
-            GrenadePoisonDefaults();
+            BindGrenadeSettings();
 
             BlastHitsShooter = Config.Bind("PoisonEffect", "SelfDamage", true,
                 "Whether your own poison blasts (launcher, seeker, grenade) poison you too, like normal explosions do.");
@@ -155,10 +155,10 @@ namespace PoisonGuns
             else
                 Log.LogWarning("Could not read Color '" + BulletColor.Value + "', using default green.");
 
-            System.EventHandler applySettings = (_, __) => RarityFix.Rebuild();
-            ReplaceSnakeGuns.SettingChanged += applySettings;
-            LauncherMatchesRpgRarity.SettingChanged += applySettings;
-            SeekerMatchesRpgRarity.SettingChanged += applySettings;
+            System.EventHandler applyRarity = (_, __) => RarityFix.Rebuild();
+            ReplaceSnakeGuns.SettingChanged += applyRarity;
+            LauncherMatchesRpgRarity.SettingChanged += applyRarity;
+            SeekerMatchesRpgRarity.SettingChanged += applyRarity;
             // The weapon list shows different names depending on the setting, and nothing else should
             // have to be rebuilt to make that change appear.
             System.EventHandler applyMenus = (_, __) => MenuRename.Relabel();
@@ -172,7 +172,7 @@ namespace PoisonGuns
             Log.LogInfo(Name + " " + Version + " loaded" + (WithFramework ? " (with Weapon Framework)." : "."));
         }
 
-        private void GrenadePoisonDefaults()
+        private void BindGrenadeSettings()
         {
             GrenadeBlastPoison = Config.Bind("PoisonGrenade", "BlastPoison", 2.00f,
                 "Poison given to everyone in the blast (half at the edge). Damage values are multiples of one normal pistol bullet.");

@@ -28,9 +28,9 @@ namespace PoisonGuns
                 Transform child = weapons.GetChild(i);
                 Weapon weapon = child.GetComponent<Weapon>();
                 if (weapon == null || weapon.projectile == null) continue;
-                string[] prefix = child.name.Split(' ');
+                string[] words = child.name.Split(' ');
                 byte index;
-                if (prefix.Length == 0 || !byte.TryParse(prefix[0], out index)) continue;
+                if (words.Length == 0 || !byte.TryParse(words[0], out index)) continue;
 
                 if (weapon.projectile.name == "SnakeBulletBig") s_LauncherIndex = index;
                 else if (weapon.projectile.name == "SnakeBulletBigFly") s_SeekerIndex = index;
